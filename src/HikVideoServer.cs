@@ -31,6 +31,8 @@ namespace MergeDevSDK
         /// <summary> 线程重置事件, </summary>
         public readonly ManualResetEventSlim LoopThreadResetEvent;
         private readonly CancellationTokenSource cts;
+        /// <summary> 循环线程, Dispose等它结束 </summary>
+        private readonly Thread thread;
 
         #region 线程循环
         private void loopThread()
@@ -128,10 +130,10 @@ namespace MergeDevSDK
             Array.Copy(Encoding.Default.GetBytes(IP), struLogInfo.sDeviceAddress, IP.Length);
             //user name 
             struLogInfo.sUserName = new byte[64]; 
-            Array.Copy(Encoding.Default.GetBytes(UserName), struLogInfo.sUserName, UserName.Length);
+            Array.Copy(Encoding.Default.GetBytes(UserName), struLogInfo.sUserName, Encoding.Default.GetByteCount(UserName));
             //user password 
             struLogInfo.sPassword = new byte[64]; 
-            Array.Copy(Encoding.Default.GetBytes(Password), struLogInfo.sPassword, Password.Length);
+            Array.Copy(Encoding.Default.GetBytes(Password), struLogInfo.sPassword, Encoding.Default.GetByteCount(Password));
             //sdk port 
             struLogInfo.wPort = Convert.ToUInt16(Port);
             //connect  
@@ -167,6 +169,8 @@ namespace MergeDevSDK
                 {
                     OnMessageAdded(new UIUpdateEventArgs("合码器'" + IP + "'显示通道不是8个DVI!!", true, true, 50));
                     log.Error("合码器'" + IP + "'显示通道不是8个DVI!!");
+                    CHCNetSDK.NET_DVR_Logout(m_lUserID);
+                    m_lUserID = -1;
                     return false;
                 }
                 //获取显示上墙参数
@@ -284,10 +288,11 @@ namespace MergeDevSDK
                 }
                 return true;
             }
-            catch
+            catch (Exception e)
             {
-                // Any exception here becomes false. The caller then reports the SDK's last error
-                // code.
+                // The exception is reported here, as the SDK's last error code says nothing of it.
+                OnMessageAdded(new UIUpdateEventArgs(string.Format("合码器'{0}'解码通道{1}启动动态解码异常: {2}", IP, targetWindowNum, e.Message), true, true, 50));
+                log.Error(string.Format("合码器'{0}'解码通道{1}启动动态解码异常", IP, targetWindowNum), e);
                 return false;
             }
         }
@@ -548,7 +553,7 @@ namespace MergeDevSDK
             LoopThreadResetEvent = new ManualResetEventSlim();
             cts = new CancellationTokenSource();
             // The thread is a background thread so it does not keep the process alive on exit.
-            Thread thread = new Thread(loopThread)//创建线程
+            thread = new Thread(loopThread)//创建线程
             {
                 IsBackground = true
             };
@@ -610,8 +615,8 @@ namespace MergeDevSDK
                 // disposed event ends the thread through the ObjectDisposedException branch.
                 LoopThreadResetEvent.Set();//取消未执行障碍,让线程能执行完退出
                 LoopThreadResetEvent.Dispose();
-                // This gives the loop thread time to stop before the session is logged out.
-                Thread.Sleep(1000);
+                // The loop thread ends the item in hand before the session is logged out.
+                thread.Join();
                 //Logout并不能关闭挂断视频,app程序退出后,视频断掉,难道要等合码器超时吗
                 CHCNetSDK.NET_DVR_Logout(m_lUserID);
                 bitmapCopy.Dispose();
