@@ -274,8 +274,8 @@ namespace MergeDevSDK
                 }
                 // The device-channel config is copied through unmanaged memory so its bytes can be
                 // reinterpreted as the stream-mode type the play argument holds.
-                UInt32 iStructSize = (uint)Marshal.SizeOf(typeof(CHCNetSDK.NET_DVR_DEC_STREAM_MODE));
-                IntPtr ptrStreamMode = Marshal.AllocHGlobal((int)iStructSize);
+                Int32 iStructSize = Marshal.SizeOf(typeof(CHCNetSDK.NET_DVR_DEC_STREAM_MODE));
+                IntPtr ptrStreamMode = Marshal.AllocHGlobal(iStructSize);
                 Marshal.StructureToPtr(cfg, ptrStreamMode, false);
                 struPlayArg.uDecStreamMode = (CHCNetSDK.NET_DVR_DEC_STREAM_MODE)Marshal.PtrToStructure(ptrStreamMode, typeof(CHCNetSDK.NET_DVR_DEC_STREAM_MODE));
                 Marshal.FreeHGlobal(ptrStreamMode);
@@ -322,7 +322,7 @@ namespace MergeDevSDK
             PictureCfg.bySequence = picSequence;//叠加图片序号
             // Each upload gets a unique 32-character hex name, so pictures never collide on the
             // device.
-            PictureCfg.sPicName = Encoding.Default.GetBytes(Guid.NewGuid().ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")));//图片名称
+            PictureCfg.sPicName = Encoding.Default.GetBytes(Guid.NewGuid().ToString("N"));//图片名称
             int iPicCfgSize = Marshal.SizeOf(PictureCfg);
             // 非托管分配内存
             IntPtr lpInBuff = Marshal.AllocHGlobal(iPicCfgSize);
@@ -377,7 +377,7 @@ namespace MergeDevSDK
 
         private void closeUploadHandleAsyc(int uploadHandle)
         {
-            Task task = Task.Run(() =>
+            Task.Run(() =>
             {
                 while (true)
                 {
@@ -542,8 +542,7 @@ namespace MergeDevSDK
         public HikVideoServer(string ip, int port, string userName, string password)
         {
             // IDs come from a shared counter in construction order, starting at 0.
-            var vsid = SDKStatic.VideoServerID++;
-            this.VideoServerID = vsid;
+            VideoServerID = SDKStatic.VideoServerID++;
             IP = ip;
             Port = port;
             UserName = userName;
