@@ -370,12 +370,12 @@ namespace MergeDevSDK
             {
                 Marshal.FreeHGlobal(lpInBuff);
                 //关闭链接可能会过快，导致"dwUploadType=4"图片没有完全发送，关闭上传链接时还没发成功呢。还是异步放到线程中执行吧
-                closeUploadHandleAsyc(iUploadHandle);
+                closeUploadHandleAsync(iUploadHandle);
             }
             return true;
         }
 
-        private void closeUploadHandleAsyc(int uploadHandle)
+        private void closeUploadHandleAsync(int uploadHandle)
         {
             Task.Run(() =>
             {
@@ -562,24 +562,24 @@ namespace MergeDevSDK
         public uint GetLastError() { return CHCNetSDK.NET_DVR_GetLastError(); }
 
         #region Disposed标记位
-        private int _threadSafeBool = 0;
+        private int _disposedFlag = 0;
         public bool IsDiposed// 线程安全地获取或设置标志位  
         {
             get
             {// 使用原子操作获取标志位  
                 // Comparing 1 with 1 reads the flag atomically without changing it.
-                return Interlocked.CompareExchange(ref _threadSafeBool, 1, 1) == 1;
+                return Interlocked.CompareExchange(ref _disposedFlag, 1, 1) == 1;
             }
 
             set
             {
                 if (value)
                 {// 使用原子操作设置标志位为1  
-                    Interlocked.CompareExchange(ref _threadSafeBool, 1, 0);
+                    Interlocked.CompareExchange(ref _disposedFlag, 1, 0);
                 }
                 else
                 {// 使用原子操作设置标志位为0  
-                    Interlocked.CompareExchange(ref _threadSafeBool, 0, 1);
+                    Interlocked.CompareExchange(ref _disposedFlag, 0, 1);
                 }
             }
         }
