@@ -26,7 +26,7 @@ namespace MergeDevSDK
         private readonly string UserName;
         private readonly string Password;
         public readonly ulong VideoServerID;
-        public readonly PicToUploadStructConcurrentQueue UploadPicQueue;//封装了200毫秒间休的ConcurrentQueue
+        public readonly PicToUploadStructConcurrentQueue UploadPicQueue;//只保留最后50个的ConcurrentQueue
         public readonly ConcurrentQueue<DynamicDecodingStruct> DynamicDecodingQueue;
         /// <summary> 线程重置事件, </summary>
         public readonly ManualResetEventSlim LoopThreadResetEvent;
