@@ -534,10 +534,7 @@ namespace MergeDevSDK
             return true; 
         }
         #endregion
-    }
 
-    public sealed partial class HikVideoServer
-    {
         /// <summary>  初始化,登录合码器 </summary>
         public HikVideoServer(string ip, int port, string userName, string password)
         {
