@@ -6,7 +6,7 @@ namespace MergeDevSDK
     public class PicToUploadStructConcurrentQueue : System.Collections.Concurrent.ConcurrentQueue<PicToUploadStruct>
     {
         /// <summary> 入列:可转成栈队列,只保留最后50个 </summary>
-        public void Enqueue(PicToUploadStruct obj)
+        public new void Enqueue(PicToUploadStruct obj)
         {
             base.Enqueue(obj);
             // At most 50 pictures are kept. The oldest entries are dropped first.
